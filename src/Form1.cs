@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO.Compression;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Windows.Forms;
+
+namespace Updater
+{
+    public partial class Form1 : Form
+    {
+
+        const string UpdateUrl = "https://sso.solnorix.example/launcher.zip";
+        public Form1()
+        {
+            InitializeComponent();
+
+
+            if (Directory.Exists(".launcher")) 
+            {
+                Directory.Delete(".launcher", true);
+            }
+            Directory.CreateDirectory(".launcher");
+
+            PerformUpdate();
+        }
+
+        private async void PerformUpdate()
+        {
+            try
+            {
+                var processes = Process.GetProcessesByName("solnoRix-Launcher");
+                foreach (var p in processes)
+                {
+                    p.Kill();
+                    p.WaitForExit();
+                    p.Dispose();
+                }
+
+
+                FileInfo launcherInfo = new FileInfo(".launcher/launcher.zip");
+
+                var cli = new HttpClient();
+                var r = await cli.GetAsync(UpdateUrl);
+                r.EnsureSuccessStatusCode();
+                Stream content = await r.Content.ReadAsStreamAsync();
+
+
+                FileStream fs = File.Create(launcherInfo.FullName);
+                content.Seek(0, SeekOrigin.Begin);
+                await content.CopyToAsync(fs);
+
+                fs.Close();
+
+                ZipFile.ExtractToDirectory(launcherInfo.FullName, ".launcher/extracted");
+
+                // Copy new files over to root
+                string[] files = Directory.EnumerateFiles(@".launcher/extracted/", "*.*", SearchOption.AllDirectories).ToArray();
+                for (int i = 0; i < files.Length; i++)
+                {
+                    var f = files[i];
+                    var splt = f.Split('/', '\\');
+
+
+                    File.Copy(f, @"./" + splt.Last(), true);
+                }
+
+                // Relaunch
+                ProcessStartInfo info = new ProcessStartInfo
+                {
+                    FileName = "solnoRix-Launcher.exe",
+                    UseShellExecute = true,
+                    Arguments = string.Empty
+                };
+
+                Process.Start(info);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+            }
+            finally
+            {
+                // Clean up temp files before exiting
+                if (Directory.Exists(".launcher"))
+                {
+                    Directory.Delete(".launcher", true);
+                }
+
+                Close();
+            }
+
+        }
+    }
+}
