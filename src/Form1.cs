@@ -42,7 +42,7 @@ namespace Updater
                 FileInfo launcherInfo = new FileInfo(".launcher/launcher.zip");
 
                 var cli = new HttpClient();
-                var r = await cli.GetAsync(UpdateUrl);
+                var r = await cli.GetAsync(Environment.GetEnvironmentVariable("UPDATE_URL") ?? UpdateUrl);
                 r.EnsureSuccessStatusCode();
                 Stream content = await r.Content.ReadAsStreamAsync();
 
