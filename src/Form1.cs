@@ -47,11 +47,11 @@ namespace Updater
                 Stream content = await r.Content.ReadAsStreamAsync();
 
 
-                FileStream fs = File.Create(launcherInfo.FullName);
-                content.Seek(0, SeekOrigin.Begin);
-                await content.CopyToAsync(fs);
-
-                fs.Close();
+                using (FileStream fs = File.Create(launcherInfo.FullName))
+                {
+                    content.Seek(0, SeekOrigin.Begin);
+                    await content.CopyToAsync(fs);
+                }
 
                 ZipFile.ExtractToDirectory(launcherInfo.FullName, ".launcher/extracted");
 
@@ -79,6 +79,12 @@ namespace Updater
             catch (Exception e)
             {
                 Console.WriteLine(e);
+
+                // Start the launcher stopped above again, so that a failed update leaves the old one running
+                if (File.Exists("solnoRix-Launcher.exe"))
+                {
+                    Process.Start("solnoRix-Launcher.exe");
+                }
             }
             finally
             {

@@ -44,6 +44,10 @@ update "$d" missing.zip
 expect "[ $? = 0 ]"
 expect "grep -q 404 '$d.out'"
 expect "[ -z \"\$(ls -A '$d')\" ]" # nothing copied, no launcher started, no .launcher left
+d=$tmp/update # holds the launcher that the update brought
+update "$d" missing.zip
+for i in $(seq 50); do [ "$(grep -c started "$d/launcher.log")" = 2 ] && break; sleep 0.2; done
+expect "[ \$(grep -c started '$d/launcher.log') = 2 ]" # started again after the failed download
 finish "failed download"
 
 echo "$passed passed, $failed failed"
