@@ -41,10 +41,10 @@ namespace Updater
 
                 FileInfo launcherInfo = new FileInfo(".launcher/launcher.zip");
 
-                var cli = new HttpClient();
-                var r = await cli.GetAsync(Environment.GetEnvironmentVariable("UPDATE_URL") ?? UpdateUrl);
-                r.EnsureSuccessStatusCode();
-                Stream content = await r.Content.ReadAsStreamAsync();
+                var client = new HttpClient();
+                var response = await client.GetAsync(Environment.GetEnvironmentVariable("UPDATE_URL") ?? UpdateUrl);
+                response.EnsureSuccessStatusCode();
+                Stream content = await response.Content.ReadAsStreamAsync();
 
 
                 using (FileStream fs = File.Create(launcherInfo.FullName))
@@ -60,10 +60,10 @@ namespace Updater
                 for (int i = 0; i < files.Length; i++)
                 {
                     var f = files[i];
-                    var splt = f.Split('/', '\\');
+                    var parts = f.Split('/', '\\');
 
 
-                    File.Copy(f, @"./" + splt.Last(), true);
+                    File.Copy(f, @"./" + parts.Last(), true);
                 }
 
                 // Relaunch
